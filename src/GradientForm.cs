@@ -31,8 +31,9 @@ class SetupForm : GradientForm {
     List<GameDef> games;
 
     /// <summary>
-    /// The height is fixed at 300. Rows start at y = 86 and step 58, so two games sit at 86 and
-    /// 144, above the Done button at 242.
+    /// The height starts at 300. Rows start at y = 86 and step 58, and the pros roster row below
+    /// them takes 98, so one game sits at 86 and its roster at 144, above the Done button at 242.
+    /// More rows grow the window so that nothing reaches Done.
     /// </summary>
     public SetupForm(List<GameDef> g) {
         games = g;
@@ -50,6 +51,9 @@ class SetupForm : GradientForm {
         int y = 86;
         foreach (GameDef gd in games) BuildRow(gd, ref y);
         GameDef pros = games.Find(delegate(GameDef x) { return x.Key == "pros"; });
+        if (pros != null) { BuildRosterRow(pros, y); y += 98; }
+        h = Math.Max(h, y + 58);
+        ClientSize = new Size(560, h);
         RoundButton save = new RoundButton { Text = "Done", Size = new Size(120, 42),
             Location = new Point(416, h - 58) };
         // Paths are written to the config only here. Closing the window any other way keeps the
