@@ -34,6 +34,13 @@ static class RosterLibrary {
         }
     }
 
+    // A folder's two roster files, or null when either is missing.
+    static byte[][] ReadPair(string folder) {
+        string p = Path.Combine(folder, Files[0]), s = Path.Combine(folder, Files[1]);
+        if (!File.Exists(p) || !File.Exists(s)) return null;
+        return new[] { File.ReadAllBytes(p), File.ReadAllBytes(s) };
+    }
+
     public static List<RosterSet> List(string data) {
         List<RosterSet> sets = new List<RosterSet>();
         string lib = Path.Combine(data, "rosters");
@@ -49,9 +56,9 @@ static class RosterLibrary {
 
     /// <summary>The set the game folder's roster files are, or null.</summary>
     public static RosterSet Active(string data, List<RosterSet> sets) {
-        string p = Path.Combine(data, Files[0]), s = Path.Combine(data, Files[1]);
-        if (!File.Exists(p) || !File.Exists(s)) return null;
-        string id = IdOf(File.ReadAllBytes(p), File.ReadAllBytes(s));
+        byte[][] pair = ReadPair(data);
+        if (pair == null) return null;
+        string id = IdOf(pair[0], pair[1]);
         return sets.Find(delegate(RosterSet x) { return x.Id == id; });
     }
 
@@ -70,10 +77,9 @@ static class RosterLibrary {
     public static string ImportFolder(string data, string folder, string name, out RosterSet added) {
         added = null;
         try {
-            string p = Path.Combine(folder, Files[0]), s = Path.Combine(folder, Files[1]);
-            if (!File.Exists(p) || !File.Exists(s))
-                return "That folder needs both " + Missing + ".";
-            return Add(data, File.ReadAllBytes(p), File.ReadAllBytes(s), name, folder, out added);
+            byte[][] pair = ReadPair(folder);
+            if (pair == null) return "That folder needs both " + Missing + ".";
+            return Add(data, pair[0], pair[1], name, folder, out added);
         } catch (Exception e) {
             return Failed(folder, e);
         }
