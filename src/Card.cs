@@ -101,6 +101,8 @@ class Card : Panel {
             gr.DrawImage(img, r, 0, 0, img.Width, img.Height,
                 GraphicsUnit.Pixel, ia);
             gr.Clip = save;
+            save.Dispose();
+            ia.Dispose();
         }
 
         // Scrim behind the bottom label.

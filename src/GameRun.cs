@@ -19,7 +19,7 @@ static class GameRun {
             // Relative paths the game opens resolve against the exe's own folder.
             psi.WorkingDirectory = Path.GetDirectoryName(g.Exe);
             psi.UseShellExecute = true;
-            Process.Start(psi);
+            using (Process.Start(psi)) { }
             // This is reached only if Process.Start didn't throw. A throw logs FAILED and returns
             // the message for the caller to show.
             Logs.Write("start " + g.Key + ": \"" + g.Exe + "\" " + a);

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 using Xunit;
 
 public class RosterTests {
@@ -43,11 +46,19 @@ public class RosterTests {
     public void ImportedFolderIsActivatedOverTheGameFolder() {
         Logs.DirOverride = Temp.Dir();
         string data = RosterFolder("shipped players", "shipped season");
+        File.WriteAllText(Path.Combine(data, "default.xex"), "xex");
+        File.WriteAllText(Path.Combine(data, "pros.exe"), "");
+        GameDef pros = new GameDef { Key = "pros", Name = "Pros", Exe = Path.Combine(data, "pros.exe"), Data = data };
         RosterSet added;
 
         Assert.Null(RosterLibrary.ImportFolder(data, RosterFolder("week 5 players", "week 5 season"), "Week 5", out added));
         Assert.Null(RosterLibrary.Active(data, RosterLibrary.List(data)));
-        Assert.Null(RosterLibrary.Activate(data, RosterLibrary.List(data)[0]));
+        // Picked in Setup's roster row, as a user does.
+        using (SetupForm f = new SetupForm(new List<GameDef> { pros })) {
+            f.Show();
+            f.Controls.OfType<ComboBox>().Single().SelectedIndex = 0;
+            Assert.Contains(f.Controls.OfType<Label>(), l => l.Text == "In use: Week 5");
+        }
 
         Assert.Equal("week 5 players", File.ReadAllText(Path.Combine(data, "PLAYER_DATA.CHK")));
         Assert.Equal("week 5 season", File.ReadAllText(Path.Combine(data, "SEASON_PLAYER_DATA.CHK")));
