@@ -1,8 +1,6 @@
 using System;
-using System.Drawing.Drawing2D;
 using System.Diagnostics;
 using System.IO;
-using System.Windows.Forms;
 
 /// <summary>
 /// Starts a game's exe against its data folder, with a fresh session log.
